@@ -1,0 +1,32 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Simple message dialog from the Prefab/ui/Dialog prefab (children TitleText, BodyText, OkButton);
+/// OK removes it.
+/// </summary>
+public static class Dialog {
+
+	private static readonly string PrefabPath = "Prefab/ui/Dialog";
+
+	public static void ShowTitleDialog(string title)
+	{
+		ShowNormalDialog(title, string.Empty);
+	}
+
+	public static void ShowNormalDialog(string title, string body)
+	{
+		GameObject prefab = Resources.Load<GameObject>(PrefabPath);
+		if (prefab == null) {
+			Debug.Log(PrefabPath + " is not found: " + title);
+			return;
+		}
+
+		GameObject dialog = GameObject.Instantiate(prefab);
+		dialog.transform.Find("TitleText").GetComponent<Text>().text = title;
+		dialog.transform.Find("BodyText").GetComponent<Text>().text = body;
+		dialog.transform.Find("OkButton").GetComponent<Button>().onClick.AddListener(() => {
+			GameObject.Destroy(dialog);
+		});
+	}
+}
