@@ -60,6 +60,7 @@ public class ItemPanelManager : MonoBehaviour {
 	void Start () {
 		this.UpdateNewImageStatus ();
 		this.UpdateCompPerText ();
+		this.UpdateGachaForceRarityImageState ();
 
 		this.SetTabButtonTween ();
 
