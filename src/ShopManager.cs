@@ -255,7 +255,7 @@ public class ShopManager : MonoBehaviour {
 					// もしアイテムを拾っていたら追加表示
 					if (rewardMaster.freebie != string.Empty) {
 						if (itemMaster != null) {
-							message = message + "\n" + StringManager.Instance.Get("UI_ROULETTE_REWARD_FEVER", itemMaster.name);
+							message = message + "\n" + StringManager.Instance.Get("UI_ROULETTE_REWARD_ITEM", itemMaster.name);
 						} else {
 							message = message + "\n" + StringManager.Instance.Get("SYSTEM_DIALOG_FEVER_MAX");
 							GameObject.FindObjectOfType<FeverManager>().SetFeverGaugeMaxWithoutDialog();
