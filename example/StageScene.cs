@@ -250,6 +250,7 @@ public static class StageScene
 		stage.moneyUiCanvas = Obj("MoneyUiCanvas");
 		stage.moneyUiCanvas.AddComponent<Canvas>();
 		stage.moneyText = TextObj("MoneyText", stage.moneyUiCanvas).gameObject;
+		stage.moneyText.AddComponent<NumTextUpdater>();
 		stage.moneyText.AddComponent<GameMoneyText>();
 		stage.deadRewardText = TextObj("DeadRewardText", hud);
 		stage.deadRewardText.gameObject.AddComponent<NumTextUpdater>();
