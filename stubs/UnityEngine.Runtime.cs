@@ -199,7 +199,6 @@ namespace UnityEngine
 	{
 		public Sprite sprite;
 		public int sortingOrder;
-		public Color color = Color.white;
 	}
 
 	/// <summary>A clip of the given length that plays once from the moment its object is in the scene.</summary>
@@ -269,7 +268,6 @@ namespace UnityEngine
 			});
 		}
 
-		public bool isDone { get { return request.IsCompleted; } }
 		public string text { get { return request.Result[0]; } }
 		public string error { get { return request.Result[1]; } }
 
