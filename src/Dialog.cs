@@ -16,13 +16,7 @@ public static class Dialog {
 
 	public static void ShowNormalDialog(string title, string body)
 	{
-		GameObject prefab = Resources.Load<GameObject>(PrefabPath);
-		if (prefab == null) {
-			Debug.Log(PrefabPath + " is not found: " + title);
-			return;
-		}
-
-		GameObject dialog = GameObject.Instantiate(prefab);
+		GameObject dialog = GameObject.Instantiate(Resources.Load<GameObject>(PrefabPath));
 		dialog.transform.Find("TitleText").GetComponent<Text>().text = title;
 		dialog.transform.Find("BodyText").GetComponent<Text>().text = body;
 		dialog.transform.Find("OkButton").GetComponent<Button>().onClick.AddListener(() => {

@@ -37,10 +37,6 @@ public class InAppPurchaseManager : MonoBehaviour {
 
 	public void PurchaseDone(string productId) {
 		int index = this.purchaseItemDataList.FindIndex(x => x.iOSProductId == productId);
-		if (index < 0) {
-			Debug.Log("PurchaseDone: unknown productId " + productId);
-			return;
-		}
 		PurchaseItemData data = this.purchaseItemDataList[index];
 
 		StatusManager statusManager = FindObjectOfType<StatusManager>();

@@ -16,11 +16,6 @@ public class MasterTableBase<T> where T : MasterBase, new() {
 		this.All = new List<T>();
 
 		TextAsset textAsset = Resources.Load<TextAsset>(filePath);
-		if (textAsset == null) {
-			Debug.Log(filePath + " is not found");
-			return;
-		}
-
 		string[] lines = textAsset.text.TrimStart('\uFEFF').Replace("\r", "").Split('\n');
 		string[] keys = lines[0].Split(',');
 		PropertyInfo[] properties = new PropertyInfo[keys.Length];

@@ -25,11 +25,6 @@ public class StringManager {
 	private void Load()
 	{
 		TextAsset textAsset = Resources.Load<TextAsset>(FilePath);
-		if (textAsset == null) {
-			Debug.Log(FilePath + " is not found");
-			return;
-		}
-
 		string[] lines = textAsset.text.TrimStart('\uFEFF').Replace("\r", "").Split('\n');
 		// 1行目は見出し
 		for (int i = 1; i < lines.Length; i++) {
