@@ -20,10 +20,7 @@ public class DamageManager : MonoBehaviour {
 
 	void Start () {
 		// ステージのボス画像を設定
-		SpriteRenderer charaRenderer = this.charaObj.GetComponent<SpriteRenderer>();
-		if (charaRenderer != null) {
-			charaRenderer.sprite = this.levelDesignManager.GetCharaSprite();
-		}
+		this.charaObj.GetComponent<SpriteRenderer>().sprite = this.levelDesignManager.GetCharaSprite();
 	}
 
 	/// <summary>

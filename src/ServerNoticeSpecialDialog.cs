@@ -16,7 +16,7 @@ public class ServerNoticeSpecialDialog : MonoBehaviour {
 	}
 
 	public void OnButtonClick() {
-		if (this.data != null && !string.IsNullOrEmpty(this.data.link_url)) {
+		if (!string.IsNullOrEmpty(this.data.link_url)) {
 			Application.OpenURL(this.data.link_url);
 		}
 	}

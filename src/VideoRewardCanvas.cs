@@ -23,9 +23,7 @@ public class VideoRewardCanvas : MonoBehaviour {
 		this.masterList = masters;
 
 		// 表示するコインはお金倍率をかけた額(もらえる額)
-		decimal moneyRate = 1;
-		StatusManager statusManager = FindObjectOfType<StatusManager>();
-		if (statusManager != null) moneyRate = statusManager.GetLvParam("moneyRate");
+		decimal moneyRate = FindObjectOfType<StatusManager>().GetLvParam("moneyRate");
 
 		for (int i = 0; i < this.slotTextList.Count; i++) {
 			if (i >= masters.Count) {

@@ -3,15 +3,11 @@ using UnityEngine;
 
 public class AdManager : MonoBehaviour
 {
-	public bool isBannerShowing;
-
 	public void ShowBanner() {
-		this.isBannerShowing = true;
 		Engine.Report("ad", "banner shown");
 	}
 
 	public void HideBanner() {
-		this.isBannerShowing = false;
 		Engine.Report("ad", "banner hidden");
 	}
 

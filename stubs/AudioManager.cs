@@ -1,5 +1,4 @@
 // Stand-in for the game's audio plug-in: records the BGM and sound effects asked for.
-using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
 
@@ -13,12 +12,10 @@ public class AudioManager
 		}
 	}
 
-	// BGM now playing (null when stopped) and the sound effects played so far.
+	// BGM now playing (null when stopped).
 	public string currentBgm;
-	public List<string> playedSeList = new List<string>();
 
 	public void PlaySe(string seName, float volume = 1f) {
-		this.playedSeList.Add(seName);
 		Engine.Report("audio", "se " + seName + " volume " + volume.ToString(CultureInfo.InvariantCulture));
 	}
 
