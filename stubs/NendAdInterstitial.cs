@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace NendUnityPlugin.AD
 {
-	public class NendAdInterstitial : MonoBehaviour
+	public class NendAdInterstitial
 	{
 		private static NendAdInterstitial instance;
 		public static NendAdInterstitial Instance {

@@ -16,7 +16,6 @@ namespace UnityEngine
 		public static float time;
 		public static int frameCount;
 		public static bool started;
-		public static bool showDebugLog;
 		public static TextWriter Out = Console.Out;
 		public static readonly List<string> Reports = new List<string>();
 		public static readonly List<string> GuiLabels = new List<string>();

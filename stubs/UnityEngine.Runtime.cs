@@ -11,7 +11,6 @@ namespace UnityEngine
 	public static class Time
 	{
 		public static float deltaTime { get { return Engine.deltaTime; } }
-		public static float time { get { return Engine.time; } }
 	}
 
 	public static class Screen
@@ -28,10 +27,7 @@ namespace UnityEngine
 
 	public static class Debug
 	{
-		public static void Log(object message)
-		{
-			if (Engine.showDebugLog) Console.Error.WriteLine(message);
-		}
+		public static void Log(object message) { }
 	}
 
 	public class TextAsset : Object

@@ -10,7 +10,7 @@ namespace UnityEngine
 		private string objectName;
 		internal bool destroyed;
 
-		public virtual string name { get { return objectName; } set { objectName = value; } }
+		public string name { get { return objectName; } set { objectName = value; } }
 
 		private static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.destroyed; }
 
@@ -42,12 +42,9 @@ namespace UnityEngine
 	{
 		internal GameObject owner;
 
-		public override string name { get { return owner.name; } set { owner.name = value; } }
 		public GameObject gameObject { get { return owner; } }
 		public Transform transform { get { return owner.transform; } }
-		public string tag { get { return owner.tag; } set { owner.tag = value; } }
 		public T GetComponent<T>() { return owner.GetComponent<T>(); }
-		public T GetComponentInChildren<T>() { return owner.GetComponentInChildren<T>(); }
 
 		// Engine-side work of a built-in component, once a frame while its object is active.
 		internal virtual void Tick(float deltaTime) { }
@@ -191,7 +188,6 @@ namespace UnityEngine
 		public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
 		public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
 		public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0f); }
-		public override string ToString() { return "(" + x.ToString("F2") + ", " + y.ToString("F2") + ")"; }
 	}
 
 	public struct Vector3
@@ -205,7 +201,6 @@ namespace UnityEngine
 		public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
 		public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
 		public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
-		public override string ToString() { return "(" + x.ToString("F2") + ", " + y.ToString("F2") + ", " + z.ToString("F2") + ")"; }
 	}
 
 	public struct Quaternion
@@ -239,7 +234,6 @@ namespace UnityEngine
 		public const float Deg2Rad = PI / 180f;
 		public static float Min(float a, float b) { return a < b ? a : b; }
 		public static int Min(int a, int b) { return a < b ? a : b; }
-		public static float Max(float a, float b) { return a > b ? a : b; }
 		public static int Max(int a, int b) { return a > b ? a : b; }
 		public static float Clamp(float v, float min, float max) { return v < min ? min : (v > max ? max : v); }
 		public static int Clamp(int v, int min, int max) { return v < min ? min : (v > max ? max : v); }
