@@ -6,8 +6,8 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Plays the stage scene as the Unity player would, reading the player's input from standard input, one
-/// command a line: wait SECONDS | tap X Y | click NAME | gui [LABEL] | pause | resume | screen | quit.
-/// Options: --data DIR (saved data; default a folder under the temp dir), --seed N, --debug (a developer build).
+/// command a line: wait SECONDS | tap X Y | click NAME [N] | gui [LABEL] | pause | resume | screen | quit.
+/// Options: --data DIR (saved data; default a folder under the temp dir), --seed N.
 /// </summary>
 public static class Program
 {
@@ -18,7 +18,6 @@ public static class Program
 		for (int i = 0; i < args.Length; i++) {
 			if (args[i] == "--data" && i + 1 < args.Length) dataPath = args[++i];
 			if (args[i] == "--seed" && i + 1 < args.Length) seed = int.Parse(args[++i]);
-			if (args[i] == "--debug") Define.DEBUG_MODE = true;
 		}
 		Console.WriteLine("data: " + dataPath);
 		StageScene.Start(dataPath, seed);
@@ -39,7 +38,8 @@ public static class Program
 				Tap(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture));
 				break;
 			case "click":
-				if (!Engine.Click(rest)) Console.WriteLine("no active button: " + rest);
+				string[] nameN = rest.Split(' ');
+				if (!Engine.Click(nameN[0], nameN.Length > 1 ? int.Parse(nameN[1]) : 1)) Console.WriteLine("no active button: " + rest);
 				Engine.Step();
 				break;
 			case "gui":

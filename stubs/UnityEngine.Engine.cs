@@ -152,12 +152,13 @@ namespace UnityEngine
 			foreach (MonoBehaviour mb in ActiveBehaviours()) Send(mb, "OnApplicationPause", paused);
 		}
 
-		/// <summary>A tap on the Button of the active object with that name; false when there is none or it is not interactable.</summary>
-		public static bool Click(string objectName)
+		/// <summary>A tap on the Button of the nth active object with that name; false when there is none or it is not interactable.</summary>
+		public static bool Click(string objectName, int nth = 1)
 		{
 			foreach (GameObject go in objects.ToList()) {
 				UI.Button button = go.GetComponent<UI.Button>();
-				if (go.name == objectName && go.activeInHierarchy && button != null && button.interactable) {
+				if (go.name == objectName && go.activeInHierarchy && button != null && --nth == 0) {
+					if (!button.interactable) return false;
 					button.onClick.Invoke();
 					return true;
 				}
