@@ -4,8 +4,8 @@ using System.Collections;
 using System.Globalization;
 
 /// <summary>
-/// The boss HP of the current stage: saved in PlayerPrefs as a string (decimal), shown on a gauge and
-/// a text. Reaching 0 in play moves the stage to HP_ZERO.
+/// The boss HP of the current stage: saved in PlayerPrefs as a string (decimal) beside the stage it was
+/// saved on, shown on a gauge and a text. Reaching 0 in play moves the stage to HP_ZERO.
 /// </summary>
 public class HpManager : MonoBehaviour {
 
@@ -13,6 +13,7 @@ public class HpManager : MonoBehaviour {
 	public Text hpText;
 
 	private const string CURRENT_HP_SAVE_KEY = "currentHp";
+	private const string CURRENT_HP_STAGE_SAVE_KEY = "currentHpStage";
 	private const float GAUGE_ANIMATION_TIME = 1f;
 
 	private decimal maxHp;
@@ -20,19 +21,22 @@ public class HpManager : MonoBehaviour {
 
 	private StageManager stageManager;
 	private LevelDesignManager levelDesignManager;
+	private LevelManager levelManager;
 
 	void Awake () {
 		this.stageManager = FindObjectOfType<StageManager>();
 		this.levelDesignManager = FindObjectOfType<LevelDesignManager>();
+		this.levelManager = FindObjectOfType<LevelManager>();
 	}
 
 	/// <summary>
-	/// isSetHpMax: a fresh entry refills; a reload keeps the saved HP (full when none is saved).
+	/// isSetHpMax: a fresh entry refills; a reload keeps the HP saved on this stage (full when none is saved).
 	/// </summary>
 	public void InitHpData(bool isSetHpMax) {
 		this.maxHp = this.levelDesignManager.GetStageHp();
 		this.currentHp = this.maxHp;
-		if (!isSetHpMax && PlayerPrefs.HasKey(CURRENT_HP_SAVE_KEY)) {
+		if (!isSetHpMax && PlayerPrefs.HasKey(CURRENT_HP_SAVE_KEY)
+			&& PlayerPrefs.GetInt(CURRENT_HP_STAGE_SAVE_KEY, -1) == this.levelManager.getCurrentLevelStage()) {
 			decimal savedHp;
 			if (decimal.TryParse(PlayerPrefs.GetString(CURRENT_HP_SAVE_KEY, "0"), NumberStyles.Number, CultureInfo.InvariantCulture, out savedHp)
 				&& savedHp < this.maxHp) {
@@ -120,6 +124,7 @@ public class HpManager : MonoBehaviour {
 
 	private void SaveCurrentHp() {
 		PlayerPrefs.SetString(CURRENT_HP_SAVE_KEY, this.currentHp.ToString(CultureInfo.InvariantCulture));
+		PlayerPrefs.SetInt(CURRENT_HP_STAGE_SAVE_KEY, this.levelManager.getCurrentLevelStage());
 		PlayerPrefs.Save();
 	}
 }

@@ -89,7 +89,7 @@ public class StageManager : UnityEngine.MonoBehaviour {
 			//初期化フラグが無い場合初期化
 			isSetHpMax = true;
 			// The flag is saved before the intro runs, so a restart during the intro resumes
-			// without replaying it or refilling HP.
+			// without replaying it, and without refilling HP when it was saved on this stage.
 			SetStageInitFlag(true);
 			//ステージ番号が０番以上の場合はエフェクト開始
 			if (this.levelManager.getCurrentLevelStage() >= 0)

@@ -93,7 +93,7 @@ public class StageTests : Play
 	}
 
 	[Fact]
-	public void FreshEntryPlaysTheIntroAndAReloadKeepsTheHp()
+	public void FreshEntryPlaysTheIntroAndAReloadKeepsTheHpSavedOnItsStage()
 	{
 		Saved("levelStage", 2);
 		Saved("loopCount", 1);
@@ -120,6 +120,17 @@ public class StageTests : Play
 		Engine.Wait(1.2f);
 		Assert.Null(Named("CharaPopEffect"));
 		Assert.Null(Named("SpecialDialog_tutorial_loop"));
+
+		// a restart during the next stage's intro does not take the HP saved on this stage
+		Find<HpManager>().DebugKill();
+		StepUntil(() => Named("StageClearNextButton") != null);
+		Click("StageClearNextButton");
+		Engine.Wait(0.5f);
+		Assert.Equal(StageManager.STATE.START_EFFECT_WAITING, Stage.state);
+		StageScene.Load();
+		Engine.Step();
+		Assert.Equal(StageManager.STATE.NORMAL, Stage.state);
+		Assert.Equal(1000m, Hp);
 	}
 
 	[Fact]
@@ -209,6 +220,7 @@ public class StageTests : Play
 		Saved("levelStage", 2);
 		Saved("stageInitFlag", 1);
 		Saved("currentHp", "334");
+		Saved("currentHpStage", 2);
 		Saved("gameMoney", "1000000");
 		StageScene.Start(dataPath, 1);
 		Engine.Step();
