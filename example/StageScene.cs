@@ -89,6 +89,7 @@ public static class StageScene
 
 		PopManager popManager = Obj("PopManager").AddComponent<PopManager>();
 		popManager.normalPopWeightData = new PopWeightData { coinPopWeight = 6, itemPopWeight = 2, ballPopWeight = 4 };
+		popManager.feverPopWeightData = new PopWeightData { coinPopWeight = 9, itemPopWeight = 1, ballPopWeight = 6 };
 		popManager.itemPrefab = Prefab("DropItem");
 		popManager.itemPrefab.tag = "item";
 		popManager.itemPrefab.layer = LayerMask.NameToLayer("item");

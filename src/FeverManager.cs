@@ -1,19 +1,21 @@
 using UnityEngine;
 using UnityEngine.UI;
+using System;
 using System.Globalization;
 
 /// <summary>
-/// The fever gauge charges over Define.FEVER_CHARGE_SEC seconds of play (or at once by
-/// SetFeverGaugeMax). When it is full in NORMAL play the fever runs for GetLvParam("feverTime")
-/// seconds; the charge starts again from 0.
+/// The fever gauge charges over Define.FEVER_CHARGE_SEC seconds of clock time from a saved start time,
+/// so it also fills while the game is closed (or at once by SetFeverGaugeMax). When it is full and the
+/// stage is free for play the fever runs for GetLvParam("feverTime") seconds; the charge starts again from 0.
 /// </summary>
 public class FeverManager : MonoBehaviour {
 
 	public Image feverGauge;
 
-	private const string FEVER_CHARGE_SEC_SAVE_KEY = "feverChargeSec";
+	private const string FEVER_CHARGE_START_TIME_SAVE_KEY = "feverChargeStartTime";
 
 	private float chargeSec = 0f;
+	private DateTime chargeStartTime;
 	private bool feverMode = false;
 	private float feverTime = 0f;
 	private float feverRemainSec = 0f;
@@ -27,8 +29,11 @@ public class FeverManager : MonoBehaviour {
 		this.statusManager = FindObjectOfType<StatusManager>();
 		this.specialDialogManager = FindObjectOfType<SpecialDialogManager>();
 
-		if (!float.TryParse(PlayerPrefs.GetString(FEVER_CHARGE_SEC_SAVE_KEY, "0"), NumberStyles.Float, CultureInfo.InvariantCulture, out this.chargeSec)) {
-			this.chargeSec = 0f;
+		long startTicks;
+		if (long.TryParse(PlayerPrefs.GetString(FEVER_CHARGE_START_TIME_SAVE_KEY, ""), NumberStyles.Integer, CultureInfo.InvariantCulture, out startTicks)) {
+			this.chargeStartTime = new DateTime(startTicks, DateTimeKind.Utc);
+		} else {
+			this.SetChargeSec(0f);
 		}
 	}
 
@@ -39,21 +44,20 @@ public class FeverManager : MonoBehaviour {
 				this.EndFever();
 			}
 		} else {
-			// フィーバー中はチャージしない
-			this.chargeSec = Mathf.Min(this.chargeSec + Time.deltaTime, Define.FEVER_CHARGE_SEC);
-			if (this.isFeverGaugeMax() && this.stageManager.state == StageManager.STATE.NORMAL) {
+			this.chargeSec = Mathf.Clamp((float)(DateTime.UtcNow - this.chargeStartTime).TotalSeconds, 0f, Define.FEVER_CHARGE_SEC);
+			// 溜まっても、ステージが操作できる状態（パネル・ダイアログなし）になるまで待つ
+			if (this.isFeverGaugeMax() && this.stageManager.IsCanTapStageObj()) {
 				this.StartFever();
 			}
 		}
 
-		PlayerPrefs.SetString(FEVER_CHARGE_SEC_SAVE_KEY, this.chargeSec.ToString("R", CultureInfo.InvariantCulture));
 		this.UpdateFeverGauge();
 	}
 
+	// フィーバー中はチャージしない：開始時刻を今のチャージ量に合わせ直す
 	void OnApplicationPause(bool pauseStatus) {
 		if (pauseStatus) {
-			PlayerPrefs.SetString(FEVER_CHARGE_SEC_SAVE_KEY, this.chargeSec.ToString("R", CultureInfo.InvariantCulture));
-			PlayerPrefs.Save();
+			this.SetChargeSec(this.chargeSec);
 		}
 	}
 
@@ -63,12 +67,13 @@ public class FeverManager : MonoBehaviour {
 		this.feverRemainSec = this.feverTime;
 		// The charge is used up at the start, so a full gauge got during the fever (a purchase,
 		// a reward) starts the next fever when this one ends.
-		this.chargeSec = 0f;
+		this.SetChargeSec(0f);
 		AudioManager.Instance.PlayBgmCrossFade("fever");
 	}
 
 	private void EndFever() {
 		this.feverMode = false;
+		this.SetChargeSec(this.chargeSec);
 		AudioManager.Instance.PlayBgmCrossFade(this.stageManager.GetMainBgmName());
 		this.specialDialogManager.CheckFeverEndTiming();
 	}
@@ -77,6 +82,7 @@ public class FeverManager : MonoBehaviour {
 	public void ForceFeverEnd() {
 		this.feverMode = false;
 		this.feverRemainSec = 0f;
+		this.SetChargeSec(this.chargeSec);
 		this.UpdateFeverGauge();
 	}
 
@@ -95,9 +101,7 @@ public class FeverManager : MonoBehaviour {
 	}
 
 	public void SetFeverGaugeMaxWithoutDialog() {
-		this.chargeSec = Define.FEVER_CHARGE_SEC;
-		PlayerPrefs.SetString(FEVER_CHARGE_SEC_SAVE_KEY, this.chargeSec.ToString("R", CultureInfo.InvariantCulture));
-		PlayerPrefs.Save();
+		this.SetChargeSec(Define.FEVER_CHARGE_SEC);
 		this.UpdateFeverGauge();
 	}
 
@@ -109,6 +113,14 @@ public class FeverManager : MonoBehaviour {
 			return 0;
 		}
 		return Define.FEVER_CHARGE_SEC - this.chargeSec;
+	}
+
+	// チャージ量から開始時刻を決めて保存する
+	private void SetChargeSec(float sec) {
+		this.chargeSec = sec;
+		this.chargeStartTime = DateTime.UtcNow.AddSeconds(-sec);
+		PlayerPrefs.SetString(FEVER_CHARGE_START_TIME_SAVE_KEY, this.chargeStartTime.Ticks.ToString(CultureInfo.InvariantCulture));
+		PlayerPrefs.Save();
 	}
 
 	// フィーバー中は残り時間、それ以外はチャージ量

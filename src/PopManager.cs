@@ -2,13 +2,14 @@ using UnityEngine;
 using System.Collections.Generic;
 
 /// <summary>
-/// While the stage is in NORMAL play, pops one thing every popInterval, chosen by weight: a coin
-/// (money), an item (a tappable drop) or a ball (damage to the boss). Counts are per stage: they
-/// start again with the scene.
+/// While the stage is in NORMAL play, pops one thing every popInterval, chosen by weight (the fever's
+/// own weights during a fever): a coin (money), an item (a tappable drop) or a ball (damage to the
+/// boss). Counts are per stage: they start again with the scene.
 /// </summary>
 public class PopManager : MonoBehaviour {
 
 	public PopWeightData normalPopWeightData;
+	public PopWeightData feverPopWeightData;
 	public float popInterval = 1f;
 	public GameObject itemPrefab;
 
@@ -29,6 +30,7 @@ public class PopManager : MonoBehaviour {
 	private StatusManager statusManager;
 	private DamageManager damageManager;
 	private HpManager hpManager;
+	private FeverManager feverManager;
 	private SpecialDialogManager specialDialogManager;
 
 	void Awake () {
@@ -37,6 +39,7 @@ public class PopManager : MonoBehaviour {
 		this.statusManager = FindObjectOfType<StatusManager>();
 		this.damageManager = FindObjectOfType<DamageManager>();
 		this.hpManager = FindObjectOfType<HpManager>();
+		this.feverManager = FindObjectOfType<FeverManager>();
 		this.specialDialogManager = FindObjectOfType<SpecialDialogManager>();
 	}
 
@@ -67,7 +70,7 @@ public class PopManager : MonoBehaviour {
 	/// Weighted pick: with weights 6, 1, 3 a roll in 0-5 gives a coin, 6 an item, 7-9 a ball.
 	/// </summary>
 	private void Pop() {
-		PopWeightData weightData = this.normalPopWeightData;
+		PopWeightData weightData = this.feverManager.isFeverMode() ? this.feverPopWeightData : this.normalPopWeightData;
 		int weightSum = weightData.coinPopWeight + weightData.itemPopWeight + weightData.ballPopWeight;
 		if (weightSum <= 0) return;
 

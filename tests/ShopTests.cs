@@ -99,7 +99,7 @@ public class ShopTests : Play
 		Click("PurchaseButton0");
 		Assert.Equal(11, Lv("attack"));
 		Click("PurchaseButton2");
-		Assert.True(Find<FeverManager>().isFeverMode());
+		Assert.True(Find<FeverManager>().isFeverGaugeMax());
 		Click("PurchaseButton3");
 		Assert.Equal(1, Owned());
 		Assert.True(On("GachaResultCanvas"));
@@ -166,7 +166,7 @@ public class ShopTests : Play
 	[InlineData(12, 0, "specialDialogResult_review_android1=1", 0, "tutorial_gacha", "yes", "TabWindow4")]
 	[InlineData(0, 1, "", 0, "tutorial_loop", "yes", "TabWindow0")]
 	[InlineData(0, 0, "", 60, "tutorial_houchi", "no", "SpecialDialog_videoAd")]
-	[InlineData(0, 0, "feverChargeSec=179,specialDialogCount_videoAd=1", 11, "videoAd", "yes", "audio: cross-fade bgm fever")]
+	[InlineData(0, 0, "feverChargeStartTime=0,specialDialogCount_videoAd=1", 11, "videoAd", "yes", "audio: cross-fade bgm fever")]
 	public void SpecialDialogShowsAtItsTimingAndItsButtonActs(int stage, int loop, string presets, float wait, string id, string button, string expect)
 	{
 		StartAt(stage, loop, presets);
@@ -208,8 +208,8 @@ public class ShopTests : Play
 	}
 
 	[Theory]
-	[InlineData(0, "feverChargeSec=179", 11, "videoAd", 1)]
-	[InlineData(0, "feverChargeSec=179,specialDialogCount_videoAd=1", 11, "videoAd", 0)]
+	[InlineData(0, "feverChargeStartTime=0", 11, "videoAd", 1)]
+	[InlineData(0, "feverChargeStartTime=0,specialDialogCount_videoAd=1", 11, "videoAd", 0)]
 	[InlineData(1, "specialDialogResult_tutorial_houchi=2,specialDialogCount_share1=2", 60, "share1", 2)]
 	public void PerCountDialogCountsOnlyQualifyingChecks(int stage, string presets, float wait, string id, int count)
 	{

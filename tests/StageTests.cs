@@ -245,19 +245,31 @@ public class StageTests : Play
 	}
 
 	[Fact]
-	public void FeverAndClockItemsJoinExactlyWhenTheirConditionHoldsNow()
+	public void FeverWaitsForAFreeStagePopsByItsWeightsAndItemsJoinWhenTheirConditionHoldsNow()
 	{
 		Start();
 		foreach (int id in new[] { 14, 15, 19 }) Assert.Equal(HoldsNow(id, false), Drops(id));
 		Assert.False(Drops(9));
 		Assert.False(Drops(18));
 		FeverManager fever = Find<FeverManager>();
+		PopManager pops = Find<PopManager>();
+		pops.feverPopWeightData = new PopWeightData { ballPopWeight = 1 };
+		Click("ShopButton");
 		fever.SetFeverGaugeMaxWithoutDialog();
+		int popped = pops.GetAlreadyPopCoinNum() + pops.GetAlreadyPopBallNum();
+		Engine.Wait(5f);
+		// the full gauge waits while the shop is open; pops go on, and item 9 can be picked meanwhile
+		Assert.False(fever.isFeverMode());
+		Assert.True(pops.GetAlreadyPopCoinNum() + pops.GetAlreadyPopBallNum() > popped);
 		Assert.True(Drops(9));
-		Engine.Step();
+		Click("ShopCloseButton");
 		Assert.True(fever.isFeverMode());
 		Assert.False(Drops(9));
 		Assert.Equal(HoldsNow(18, true), Drops(18));
+		int coins = pops.GetAlreadyPopCoinNum(), balls = pops.GetAlreadyPopBallNum();
+		Engine.Wait(10f);
+		Assert.Equal(coins, pops.GetAlreadyPopCoinNum());
+		Assert.InRange(pops.GetAlreadyPopBallNum(), balls + 9, balls + 11);
 	}
 
 	[Fact]
@@ -308,21 +320,23 @@ public class StageTests : Play
 	}
 
 	[Theory]
-	[InlineData(0, "0")]
-	[InlineData(12, "180")]
-	public void PauseSchedulesRemindersAndResumeCancelsThem(int stage, string feverCharge)
+	[InlineData(0, false)]
+	[InlineData(12, true)]
+	public void PauseSchedulesRemindersAndResumeCancelsThem(int stage, bool feverFull)
 	{
 		Saved("levelStage", stage);
-		Saved("feverChargeSec", feverCharge);
+		if (feverFull) Saved("feverChargeStartTime", "0");
 		Start();
 		Engine.Pause(true);
 		string[][] n = Notification.scheduled.Select(e => e.Split(' ', 3)).ToArray();
-		int tips = stage < 12 ? 5 : 0, fever = feverCharge == "0" ? 1 : 0;
+		int tips = stage < 12 ? 5 : 0, fever = feverFull ? 0 : 1;
 		Assert.Equal(tips + fever + 14, n.Length);
 		Assert.Equal(Enumerable.Range(0, n.Length).Select(i => i.ToString()), n.Select(e => e[0]));
 		if (tips > 0) Assert.Equal(new[] { "120", "3600", "10800", "21600", "43200" }, n.Take(5).Select(e => e[1]));
+		double feverSec = 0;
 		if (fever > 0) {
-			Assert.InRange(double.Parse(n[5][1], CultureInfo.InvariantCulture), 176.9, 177.1);
+			feverSec = double.Parse(n[5][1], CultureInfo.InvariantCulture);
+			Assert.InRange(feverSec, 175, 180);
 			Assert.Equal(S("SYSTEM_NOTICE_FEVER"), n[5][2]);
 		}
 		string[][] daily = n.Skip(tips + fever).ToArray();
@@ -331,6 +345,16 @@ public class StageTests : Play
 		Engine.Pause(false);
 		Assert.Empty(Notification.scheduled);
 		Assert.True(Reported("ad: resumed"));
+
+		if (feverFull) return;
+		// the clock passes the notice's seconds (less one) while the game is closed, then that second
+		foreach (double sec in new[] { feverSec - 1, 1 }) {
+			long start = long.Parse(PlayerPrefs.GetString("feverChargeStartTime"));
+			Saved("feverChargeStartTime", (start - TimeSpan.FromSeconds(sec).Ticks).ToString());
+			StageScene.Load();
+			Engine.Step();
+			Assert.Equal(sec == 1, Find<FeverManager>().isFeverMode());
+		}
 	}
 
 	[Theory]
