@@ -147,7 +147,7 @@ public class ShopManager : MonoBehaviour {
 	private IEnumerator DelayChangeBgm(string fileName) {
 		AudioManager.Instance.StopBgm();
 		yield return new WaitForSeconds(0.3f);
-		AudioManager.Instance.PlayBgm(fileName);
+		AudioManager.Instance.PlayBgm(feverManager.isFeverMode() ? "fever" : fileName);
 	}
 
 	/**************************************************************************

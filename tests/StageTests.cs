@@ -264,6 +264,8 @@ public class StageTests : Play
 		Assert.True(Drops(9));
 		Click("ShopCloseButton");
 		Assert.True(fever.isFeverMode());
+		Engine.Wait(0.5f);
+		Assert.Equal("fever", AudioManager.Instance.currentBgm);
 		Assert.False(Drops(9));
 		Assert.Equal(HoldsNow(18, true), Drops(18));
 		int coins = pops.GetAlreadyPopCoinNum(), balls = pops.GetAlreadyPopBallNum();
