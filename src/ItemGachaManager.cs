@@ -211,7 +211,7 @@ public class ItemGachaManager : MonoBehaviour {
 			float cutImageHeight =  915f * (cameraHeight / 1136f);
 			float cutImageOffsetPosX_world =  0f * (cameraWidth / 640f);
 			float cutImageOffsetPosY_world =  -100f * (cameraHeight / 1136f);
-			Rect rect = new Rect(Screen.width * cameraAbsoluteRect.x + cutImageOffsetPosX_world, cameraHeight - cutImageHeight + cutImageOffsetPosY_world, cutImageWidth, cutImageHeight);
+			Rect rect = new Rect(Screen.width * cameraAbsoluteRect.x + cutImageOffsetPosX_world, Screen.height * cameraAbsoluteRect.y + cameraHeight - cutImageHeight + cutImageOffsetPosY_world, cutImageWidth, cutImageHeight);
 			// The buttons are hidden so they are left out of the screenshot and shown again once
 			// the capture returns.
 			gachaResultButtonContainer.SetActive(false);

@@ -361,8 +361,8 @@ public class StageManager : UnityEngine.MonoBehaviour {
 
 			var viewX = Screen.width * cameraViewRect.x;
 			// Screen Y starts at the bottom, so this offset puts the band at the top of the
-			// camera's height.
-			var viewY = cameraHeight - shareImageH;
+			// camera's area, above its bar below.
+			var viewY = Screen.height * cameraViewRect.y + cameraHeight - shareImageH;
 			var imageRect = new Rect(viewX, viewY, shareImageW, shareImageH);
 			ScreenShot.Instance.TakeRect(imageRect, (string imagePath) => {
 				Debug.Log("imagePath:" + imagePath); 
