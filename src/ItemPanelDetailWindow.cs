@@ -72,9 +72,9 @@ public class ItemPanelDetailWindow : MonoBehaviour {
 			float captureBaseGapX = 25f * (x / 640);
 			float captureBaseGapY = -250f * (y / 1136);
 
-			// Screen-space origin is bottom-left, so y is measured up from the viewport's height
+			// Screen-space origin is bottom-left, so y is measured up from the viewport's top
 			// minus the capture height, then moved down 250 layout units.
-			Rect captureRect = new Rect (Screen.width * aspectRect.x + captureBaseGapX, y - captureSizeY + captureBaseGapY, captureSizeX, captureSizeY);
+			Rect captureRect = new Rect (Screen.width * aspectRect.x + captureBaseGapX, Screen.height * aspectRect.y + y - captureSizeY + captureBaseGapY, captureSizeX, captureSizeY);
 			ScreenShot.Instance.TakeRect (captureRect, (string imagePath) => { 
 				Share.TwitterWithImage (text, imagePath);
 			});

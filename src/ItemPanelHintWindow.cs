@@ -101,6 +101,6 @@ public class ItemPanelHintWindow : MonoBehaviour {
 		float captureBaseGapX = 25f * (x / 640);
 		float captureBaseGapY = -250f * (y / 1136);
 
-		return new Rect (Screen.width * aspectRect.x + captureBaseGapX, y - captureSizeY + captureBaseGapY, captureSizeX, captureSizeY);
+		return new Rect (Screen.width * aspectRect.x + captureBaseGapX, Screen.height * aspectRect.y + y - captureSizeY + captureBaseGapY, captureSizeX, captureSizeY);
 	}
 }
