@@ -116,7 +116,7 @@ public class ItemManager : MonoBehaviour
 
                 int itemId = touchObj.GetComponent<Item>().itemId;
                 Sprite sprite = touchObj.GetComponent<SpriteRenderer>().sprite;
-                GameObject moveObj = Instantiate(moveObjPrefab, touchObj.transform.position, touchObj.transform.rotation) as GameObject;
+                GameObject moveObj = Instantiate(moveObjPrefab, touchObj.transform.position, touchObj.transform.rotation);
                 moveObj.GetComponent<ItemMoveObj>().StartMove(itemId, sprite, goalPosObj);
                 // The tapped item is swapped for a moving copy; the count is added later through
                 // AddStagePopItem.
@@ -143,7 +143,7 @@ public class ItemManager : MonoBehaviour
         }
 
         // Share of master items owned at least once, e.g. 30 of 120 gives 25.
-        return (float)getCount / (float)itemMasterTable.All.Count * 100f;
+        return (float)getCount / itemMasterTable.All.Count * 100f;
     }
 
     public bool IsItemComp()

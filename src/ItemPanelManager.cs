@@ -78,7 +78,7 @@ public class ItemPanelManager : MonoBehaviour {
 			
 		//周回中は表示
 		if (this.levelManager.getLoopCount () > 0 && this.levelManager.getCurrentLevelStage () != 9999) {
-			GameObject prefab = Instantiate( Resources.Load<GameObject>("Prefab/ui/TrueBossButton") ) as GameObject;
+			GameObject prefab = Instantiate( Resources.Load<GameObject>("Prefab/ui/TrueBossButton") );
 			prefab.transform.position = new Vector3( -42f, 0f, 0f);
 			prefab.transform.SetParent(trueBossButtonParent.transform, false);
 

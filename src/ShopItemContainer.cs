@@ -42,7 +42,7 @@ public class ShopItemContainer : MonoBehaviour {
 		subText.text = subText_str;
 
 		if (statusData.isNextLvAbailable) {
-			purchaseButtonText.text = NumStringConverter.NumConvertToDispString(statusData.requireMoneyForNextLv) + "";
+			purchaseButtonText.text = NumStringConverter.NumConvertToDispString(statusData.requireMoneyForNextLv);
 		} else {
 			// MAX
 			purchaseButtonText.text = "-";

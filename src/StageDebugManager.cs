@@ -67,7 +67,7 @@ public class StageDebugManager : MonoBehaviour {
 			if (GUI.Button (new Rect (posX, posY + offsetY++*space, width, height), "Go Stage " + stageLv))
 			{
 				//ステージレベルを更新し、体力をMaxにしてステージ画面へ
-				(FindObjectOfType<LevelManager> ()).SetDebugLv(((int)stageLv) - 1); 
+				FindObjectOfType<LevelManager> ().SetDebugLv((int)stageLv - 1); 
 				FindObjectOfType<HpManager> ().DebugSetHpMax ();
 				FindObjectOfType<AdManager>().HideBanner();
 				// Clearing the init flag makes the reloaded stage scene play its start effect and

@@ -196,7 +196,7 @@ public class StageManager : UnityEngine.MonoBehaviour {
 
 		//キャラクター非表示
         this.damageManager.HideChara();
-        GameObject deadEffectObj = (GameObject)Instantiate(levelDesignManager.GetDeadAnimationPrefab());
+        GameObject deadEffectObj = Instantiate(levelDesignManager.GetDeadAnimationPrefab());
         Animation deadEffectAnimation = deadEffectObj.GetComponent<Animation>();
 
         while (!deadEffectAnimation.IsAnimationEnd()) {
@@ -215,7 +215,7 @@ public class StageManager : UnityEngine.MonoBehaviour {
 		else
 		{
 			//ご褒美エフェクト発生
-			GameObject deadRewardEffectObj = (GameObject)Instantiate(deadRewardEffectPrefab);
+			GameObject deadRewardEffectObj = Instantiate(deadRewardEffectPrefab);
 			Animation animation = deadRewardEffectObj.GetComponent<Animation>();
 			while(!animation.IsAnimationEnd())
 			{
@@ -491,8 +491,8 @@ public class StageManager : UnityEngine.MonoBehaviour {
 
 		this.hpManager.PlayHpGaugeMinMaxAnimaiton();
 
-		GameObject charaPopEffect = (GameObject)Instantiate(this.charaPopEffectPrefab);
-		GameObject displayNamePopEffect = (GameObject)Instantiate(this.displayNamePopEffectPrefab);
+		GameObject charaPopEffect = Instantiate(this.charaPopEffectPrefab);
+		GameObject displayNamePopEffect = Instantiate(this.displayNamePopEffectPrefab);
 
 		//キャラクターを設定
 		charaPopEffect.transform.Find ("mainChara").GetComponent<UnityEngine.SpriteRenderer> ().sprite = levelDesignManager.GetCharaSprite ();
