@@ -86,9 +86,9 @@ public class ItemMoveObj : MonoBehaviour {
 		} 
 		// Capping speed at distance / deltaTime keeps one frame's step from passing the goal, e.g.
 		// 0.3 units left at 0.02 s gives at most 15.
-		float addSpeed = Mathf.Min(this.currentSpeed, Vector2.Distance(this.transform.position, this.target.transform.position) / Time.deltaTime);  
+		float speed = Mathf.Min(this.currentSpeed, Vector2.Distance(this.transform.position, this.target.transform.position) / Time.deltaTime);  
 
-		this.rigidbody2D.velocity = this.transform.up * addSpeed;
+		this.rigidbody2D.velocity = this.transform.up * speed;
 	}
 
 	/// <summary>
