@@ -1,5 +1,4 @@
 using UnityEngine;
-using System;
 
 /// <summary>
 /// Developer panel drawn with the immediate-mode GUI. It exists only while Define.DEBUG_MODE is
@@ -125,9 +124,8 @@ public class StageDebugManager : MonoBehaviour {
 			//お金最大化
 			if(GUI.Button(new Rect(posX,posY + offsetY++*space,width,height),"Money Max"))
 			{
-				// The sum is built from raw decimal bits so that one button press adds a very
-				// large amount.
-				var bigMoney = new Decimal(-243269632, -1660379407, 54204687, false, 0); 
+				// One press adds a very large amount.
+				var bigMoney = 999900000000000000000000000m;
 				GameMoney.Add (bigMoney);
 			}
 
