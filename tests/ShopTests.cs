@@ -20,7 +20,7 @@ public class ShopTests : Play
 
 	private static int Owned() { return Enumerable.Range(1, 24).Sum(id => PlayerPrefs.GetInt("itemHaveNum_" + id, 0)); }
 
-	// Money less the coins popped so far, so only what the job under test paid remains.
+	// Money less the coins popped so far, so only what the purchase under test paid remains.
 	private static decimal Net() { return GameMoney.Get() - Find<PopManager>().GetAlreadyPopCoinNum() * Find<StatusManager>().GetLvParam("moneyRate"); }
 
 	private void Preset(string presets)
